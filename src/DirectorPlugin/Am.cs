@@ -1,0 +1,9 @@
+namespace Obrotro.Dmc.Vda.Command
+{
+	public enum CSEState
+	{
+		Passed,
+		Warning,
+		Error
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+namespace Obrotro.Dmc.Vda.Command
+{
+	public enum GPODataState
+	{
+		Exception,
+		NoRecords,
+		Present,
+		VersionIncompatible
+	}
+}

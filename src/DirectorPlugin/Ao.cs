@@ -1,0 +1,9 @@
+namespace Obrotro.Dmc.Vda.Command
+{
+		public enum ProfileDataState
+		{
+			Exception,
+			Available,
+			VersionIncompatible
+		}
+}
