@@ -4,13 +4,13 @@ namespace Obrotro.Dmc.Vda.Command
 	[DataContract]
 	public enum GpuMake
 	{
-		[DataMember]
+		[EnumMember]
 		Nvidia,
-		[DataMember]
+		[EnumMember]
 		Intel,
-		[DataMember]
+		[EnumMember]
 		Amd,
-		[DataMember]
+		[EnumMember]
 		Others
 	}
 }

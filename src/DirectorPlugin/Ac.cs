@@ -4,15 +4,15 @@ namespace Obrotro.Dmc.Vda.Command
 	[DataContract]
 	public enum GpuVirtualizationMode
 	{
-		[DataMember]
+		[EnumMember]
 		None,
-		[DataMember]
+		[EnumMember]
 		PassThrough,
-		[DataMember]
+		[EnumMember]
 		vGpu,
-		[DataMember]
+		[EnumMember]
 		HostvGpu,
-		[DataMember]
+		[EnumMember]
 		HostvSga
 	}
 }

@@ -24,37 +24,37 @@ namespace Obrotro.Dmc.Vda.Plugin
 
         public override void OnLogOn(PluginSessionEventNotification sessionEventNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + sessionEventNotification.SessionKey + "]");
+            Log.Plugin.TraceEntry("OnLogOn: [SessionKey=" + sessionEventNotification.SessionKey + "]");
         }
 
         public override void OnLogOnComplete(PluginSessionEventNotification sessionEventNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + sessionEventNotification.SessionKey + "]");
+            Log.Plugin.TraceEntry("OnLogOnComplete: [SessionKey=" + sessionEventNotification.SessionKey + "]");
         }
                 
         public override void OnConnect(PluginConnectEventNotification connectNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [Protocol=" + connectNotification.Protocol + "]");
+            Log.Plugin.TraceEntry("OnConnect: [Protocol=" + connectNotification.Protocol + "]");
         }
         
         public override void OnDisconnect(PluginSessionEventNotification sessionEventNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + sessionEventNotification.SessionKey + "]");
+            Log.Plugin.TraceEntry("OnDisconnect: [SessionKey=" + sessionEventNotification.SessionKey + "]");
         }
 
         public override void OnReconnect(PluginSessionEventNotification sessionEventNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + sessionEventNotification.SessionKey + "]");
+            Log.Plugin.TraceEntry("OnReconnect: [SessionKey=" + sessionEventNotification.SessionKey + "]");
         }
         
         public override void OnLogOff(PluginSessionEventNotification sessionEventNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + sessionEventNotification.SessionKey + "]");
+            Log.Plugin.TraceEntry("OnLogOff: [SessionKey=" + sessionEventNotification.SessionKey + "]");
         }
 
         public override void OnTerminateSession(PluginTerminateEventNotification terminateNotification)
         {
-            Log.Plugin.TraceEntry("OnPrepareSession: [SessionKey=" + terminateNotification.SessionKey + ", TerminateReasonCode=" + terminateNotification.TerminateReasonCode + "]");
+            Log.Plugin.TraceEntry("OnTerminateSession: [SessionKey=" + terminateNotification.SessionKey + ", TerminateReasonCode=" + terminateNotification.TerminateReasonCode + "]");
         }
 
     }

@@ -10,14 +10,9 @@ using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Memory;
 using SixLabors.ImageSharp.Formats.Png;
 using Obrotro.Cds.BrokerAgent.Log;
-using Obrotro.Cds.BrokerAgent.Status;
 using Obrotro.Cds.BrokerAgent.Pal.Registry;
 using Obrotro.Cds.BrokerAgent.Pal.PerfCounter;
-using Dmc.Cli.Util;
-using Dmc.Shared.Ceip;
-using Dmc.Vda.Cli.Shared.Data;
 using Obrotro.Dmc.Vda.Command.Interface;
-using Obrotro.Dmc.Vda.Command.Data;
 using Obrotro.Cds.Util;
 
 namespace Obrotro.Dmc.Vda.Command.Implementation

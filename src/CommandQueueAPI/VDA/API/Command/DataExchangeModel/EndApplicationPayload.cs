@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using Obrotro.Dmc.Vda.Operation;
 
 namespace Obrotro.Dmc.Vda.Command
 {

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using Obrotro.Dmc.Vda.Operation;
 using Obrotro.Cds.Util;
 namespace Obrotro.Dmc.Vda.Command
 {
