@@ -12,14 +12,12 @@ namespace DirectorPlugin.Tests
 {
     public class DirectorPluginTests
     {
-        private static byte[] SessionPayload<T>(T payload) => SerializerUtil.SerializePayload(payload);
-
         [Fact]
         public void GetWindowsSessionIdMapsTheBrokerSessionKeyThroughTheRegistry()
         {
             UseRegistry(42, "");
             var reply = Reply<GetWindowsSessionIdReply>("GetWindowsSessionId",
-                SessionPayload(new GetWindowsSessionIdPayload { BrokerSessionKey = Guid.Parse(SessionKey) }));
+                SerializerUtil.SerializePayload(new GetWindowsSessionIdPayload { BrokerSessionKey = Guid.Parse(SessionKey) }));
             Assert.Equal(42u, reply.WindowsSessionId);
         }
 
@@ -28,11 +26,11 @@ namespace DirectorPlugin.Tests
         {
             UseRegistry(1, "[HKEY_LOCAL_MACHINE\\Software\\Obrotro\\Ica\\Session\\CtxSessions]\n\"{00000000-0000-0000-0000-000000000009}\"=dword:00000009\n");
             Exception unknownKey = Assert.ThrowsAny<Exception>(() => Sync("GetWindowsSessionId",
-                SessionPayload(new GetWindowsSessionIdPayload { BrokerSessionKey = Guid.NewGuid() })));
+                SerializerUtil.SerializePayload(new GetWindowsSessionIdPayload { BrokerSessionKey = Guid.NewGuid() })));
             Assert.Contains("Unable to determine session ID", unknownKey.Message);
 
             Exception noConnection = Assert.ThrowsAny<Exception>(() => Sync("GetHdxProtocol",
-                SessionPayload(new HdxProtocolPayload { SessionId = "00000000-0000-0000-0000-000000000009" })));
+                SerializerUtil.SerializePayload(new HdxProtocolPayload { SessionId = "00000000-0000-0000-0000-000000000009" })));
             Assert.Contains(@"Session\9\Connection' not found", noConnection.Message);
         }
 
@@ -40,7 +38,7 @@ namespace DirectorPlugin.Tests
         public void GetHdxProtocolReadsTheSessionsConnection()
         {
             UseRegistry(3, "");
-            var reply = Reply<HdxProtocolReply>("GetHdxProtocol", SessionPayload(new HdxProtocolPayload { SessionId = SessionKey }));
+            var reply = Reply<HdxProtocolReply>("GetHdxProtocol", SerializerUtil.SerializePayload(new HdxProtocolPayload { SessionId = SessionKey }));
             Assert.Equal("UDP", reply.HdxProtocolValue);
         }
 
@@ -65,7 +63,7 @@ namespace DirectorPlugin.Tests
         {
             using (Process child = Process.Start("sleep", "60"))
             {
-                var reply = Reply<EndProcessReply>("EndProcess", SessionPayload(new EndProcessPayload { ProcessId = child.Id }));
+                var reply = Reply<EndProcessReply>("EndProcess", SerializerUtil.SerializePayload(new EndProcessPayload { ProcessId = child.Id }));
                 Assert.Equal(0, reply.ErrorCode);
                 Assert.True(child.WaitForExit(5000));
             }
@@ -76,7 +74,7 @@ namespace DirectorPlugin.Tests
         {
             UseRegistry(1, "[HKEY_LOCAL_MACHINE\\Software\\Obrotro\\VirtualDesktopAgent]\n\"EnableSessionShadowing\"=dword:00000000\n");
             var reply = Reply<GetRAConnectionStringReply>("GetRAConnectionString",
-                SessionPayload(new GetRAConnectionStringPayload { SessionId = SessionKey }));
+                SerializerUtil.SerializePayload(new GetRAConnectionStringPayload { SessionId = SessionKey }));
             Assert.Equal("ShadowAllowed:False;UseSSL:False;PortNumber:-1;Password:", reply.RAConnectionString);
         }
 
@@ -84,16 +82,16 @@ namespace DirectorPlugin.Tests
         public void CommandsYetToImplementRoundTripTheirFixedReplies()
         {
             UseRegistry(1, "");
-            Assert.Equal(0, Reply<GetIcaLatencyReply>("GetIcaLatency", SessionPayload(new GetIcaLatencyPayload { UserName = "user" })).Latency);
+            Assert.Equal(0, Reply<GetIcaLatencyReply>("GetIcaLatency", SerializerUtil.SerializePayload(new GetIcaLatencyPayload { UserName = "user" })).Latency);
             Assert.Equal(0, Reply<DiskMetrics>("GetDiskMetrics").ReadOperationsPerSec);
             GpuInfo gpuInfo = Reply<GpuInfo>("GetGpuInfo");
             Assert.Equal(GpuMake.Amd, gpuInfo.Make);
             Assert.Equal(new[] { GpuVirtualizationMode.None }, gpuInfo.VirtualizationModes);
             Assert.Equal(0u, Reply<GpuMetrics>("GetGpuMetrics").GpuUtilization);
             Assert.False(Reply<bool>("IsGpuAvailable"));
-            Assert.Equal(GPODataState.Exception, Reply<GPODataReply>("GetGPOData", SessionPayload(new GPODataPayload { UserName = "user" })).DataState);
-            Assert.Equal(ProfileDataState.Exception, Reply<ProfileLoadReply>("GetProfileLoadData", SessionPayload(new ProfileLoadPayload { SessionId = SessionKey })).DataState);
-            Assert.Equal(StartupMetricsState.Exception, Reply<StartupMetricsReply>("GetStartupMetrics", SessionPayload(new StartupMetricsPayload { SessionId = SessionKey })).ServerDataState);
+            Assert.Equal(GPODataState.Exception, Reply<GPODataReply>("GetGPOData", SerializerUtil.SerializePayload(new GPODataPayload { UserName = "user" })).DataState);
+            Assert.Equal(ProfileDataState.Exception, Reply<ProfileLoadReply>("GetProfileLoadData", SerializerUtil.SerializePayload(new ProfileLoadPayload { SessionId = SessionKey })).DataState);
+            Assert.Equal(StartupMetricsState.Exception, Reply<StartupMetricsReply>("GetStartupMetrics", SerializerUtil.SerializePayload(new StartupMetricsPayload { SessionId = SessionKey })).ServerDataState);
         }
 
         [Fact]
@@ -127,18 +125,20 @@ namespace DirectorPlugin.Tests
             (typeof(TerminateEventHandler), new PluginTerminateEventNotification { SessionKey = "k", TerminateReasonCode = 4 }, "OnTerminateSession: [SessionKey=k, TerminateReasonCode=4]"),
         };
 
+        private static void RaiseEverySessionEvent()
+        {
+            foreach (var sessionEvent in sessionEvents)
+            {
+                SessionNotifications.Raise(sessionEvent.Handler, sessionEvent.Notification);
+            }
+        }
+
         private static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
 
         [Fact]
         public void SessionEventsAreTracedUnderTheirOwnNames()
         {
-            string traces = Capture(() =>
-            {
-                foreach (var sessionEvent in sessionEvents)
-                {
-                    SessionNotifications.Raise(sessionEvent.Handler, sessionEvent.Notification);
-                }
-            }, traces: true);
+            string traces = Capture(RaiseEverySessionEvent, traces: true);
             Assert.All(sessionEvents, sessionEvent => Assert.Equal(1, Count(traces, sessionEvent.Trace)));
         }
 
@@ -153,13 +153,7 @@ namespace DirectorPlugin.Tests
             Plugin.DeregisterSessionEventListener(listener);
 
             string toBroker = Capture(() => CommandQueue.DeliverMessageFromBroker(new PluginCommandQueueMessage("Ping", "once")), traces: false);
-            string traces = Capture(() =>
-            {
-                foreach (var sessionEvent in sessionEvents)
-                {
-                    SessionNotifications.Raise(sessionEvent.Handler, sessionEvent.Notification);
-                }
-            }, traces: true);
+            string traces = Capture(RaiseEverySessionEvent, traces: true);
 
             Assert.Equal(1, Count(toBroker, "ECHO: once"));
             Assert.All(sessionEvents, sessionEvent => Assert.Equal(1, Count(traces, sessionEvent.Trace)));
