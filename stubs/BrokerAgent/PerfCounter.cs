@@ -46,7 +46,12 @@ namespace Obrotro.Cds.BrokerAgent.Pal.PerfCounter
 
         internal void Add(string category, string counter, string instanceName, IPerformanceCounter performanceCounter)
         {
-            counters[category + "\\" + counter + "\\" + instanceName] = performanceCounter;
+            counters[Key(category, counter, instanceName)] = performanceCounter;
+        }
+
+        private static string Key(string category, string counter, string instanceName)
+        {
+            return category + "\\" + counter + "\\" + instanceName;
         }
 
         public IPerformanceCounter FindPerformanceCounter(string category, string counter)
@@ -57,7 +62,7 @@ namespace Obrotro.Cds.BrokerAgent.Pal.PerfCounter
         /// <summary>The counter created under that name, or null.</summary>
         public IPerformanceCounter FindPerformanceCounter(string category, string counter, string instanceName)
         {
-            return counters.GetValueOrDefault(category + "\\" + counter + "\\" + instanceName);
+            return counters.GetValueOrDefault(Key(category, counter, instanceName));
         }
     }
 
