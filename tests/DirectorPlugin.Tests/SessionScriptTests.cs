@@ -114,6 +114,18 @@ namespace DirectorPlugin.Tests
         }
 
         [Fact]
+        public void GetApplicationIconRepliesWithNoIconForAClosedWindow()
+        {
+            var window = display.OpenWindow("Closed window");
+            window.Process.Kill();
+            window.Process.WaitForExit();
+            var reply = Task.Run(() => Reply<GetApplicationIconReply>("GetApplicationIcon",
+                SerializerUtil.SerializePayload(new GetApplicationIconPayload { ApplicationId = window.Window, SessionId = SessionKey })));
+            Assert.True(reply.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Null(reply.Result.Icon);
+        }
+
+        [Fact]
         public void EndApplicationClosesTheWindowsApplication()
         {
             var window = display.OpenWindow("Closing window");
