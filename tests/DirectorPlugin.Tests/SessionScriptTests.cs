@@ -126,6 +126,33 @@ namespace DirectorPlugin.Tests
         }
 
         [Fact]
+        public void GetApplicationIconRepliesWithNoIconAndDeletesTheFileWhenTheImageIsMalformed()
+        {
+            // An import first on PATH that writes text where the image should be, and a folder of its own for the file.
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "import"), "#!/bin/sh\nfor file; do :; done\necho not an image > \"$file\"\n");
+            File.SetUnixFileMode(Path.Combine(folder, "import"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            string path = Environment.GetEnvironmentVariable("PATH"), temporary = Environment.GetEnvironmentVariable("TMPDIR");
+            var window = display.OpenWindow("Malformed icon window");
+            try
+            {
+                Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+                Environment.SetEnvironmentVariable("TMPDIR", folder);
+                var reply = Reply<GetApplicationIconReply>("GetApplicationIcon",
+                    SerializerUtil.SerializePayload(new GetApplicationIconPayload { ApplicationId = window.Window, SessionId = SessionKey }));
+                Assert.Null(reply.Icon);
+                Assert.Equal(new[] { "import" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("TMPDIR", temporary);
+                window.Process.Kill();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void EndApplicationClosesTheWindowsApplication()
         {
             var window = display.OpenWindow("Closing window");

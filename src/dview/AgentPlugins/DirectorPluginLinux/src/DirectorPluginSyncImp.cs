@@ -258,38 +258,36 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
             {
                 Plugin.TraceInformation($"DirectorPluginSyncImp.GetApplicationIcon: Reading icon for application - Window handle {payload.ApplicationId}");
 
-                using (var image = SixLabors.ImageSharp.Image.Load(result, out var format))
+                try
+                {
+                    using (var image = SixLabors.ImageSharp.Image.Load(result, out var format))
+                    using (var ms = new MemoryStream())
+                    {
+                        image.Save(ms, format);
+                        ms.Flush();
+                        reply.Icon = ms.ToArray();
+                    }
+                }
+                // Catch the exception if the file is malformed. Let the client side handle it.
+                catch (Exception exception) when (exception is IOException || exception is ImageFormatException)
+                {
+                    Plugin.TraceError($"DirectorPluginSyncImp.GetApplicationIcon: Error getting icon for application with window handle {payload.ApplicationId}. Error: {exception.Message}");
+                    PluginDebug.TraceInformation($"Exception: ", exception);
+                }
+                finally
                 {
                     try
                     {
-                        using (var ms = new MemoryStream())
-                        {
-                            image.Save(ms, format);
-                            ms.Flush();
-                            reply.Icon = ms.ToArray();
-                        }
+                        File.Delete(result);
                     }
-                    // Catch the exception if the file is malformed. Let the client side handle it.
-                    catch (IOException exception)
+                    catch (IOException)
                     {
-                        Plugin.TraceError($"DirectorPluginSyncImp.GetApplicationIcon: Error getting icon for application with window handle {payload.ApplicationId}. Error: {exception.Message}");
-                        PluginDebug.TraceInformation($"Exception: ", exception);
-                    }
-                    finally
-                    {
-                        try
-                        {
-                            File.Delete(result);
-                        }
-                        catch (IOException)
-                        {
-                            Plugin.TraceInformation($"DirectorPluginSyncImp.GetApplicationIcon: Unable to delete {result}");
-                        }
-
+                        Plugin.TraceInformation($"DirectorPluginSyncImp.GetApplicationIcon: Unable to delete {result}");
                     }
 
-                    Plugin.TraceInformation($"DirectorPluginSyncImp.GetApplicationIcon: Got icon - Window handle {payload.ApplicationId}");
                 }
+
+                Plugin.TraceInformation($"DirectorPluginSyncImp.GetApplicationIcon: Got icon - Window handle {payload.ApplicationId}");
             }
 
             Plugin.TraceExit($"DirectorPluginSyncImp.GetApplicationIcon: Exit - Window handle {payload.ApplicationId}");
@@ -405,9 +403,12 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
             ShadowSession session;
             int reqType = 1;
             // if the vnc server no longer exists, we need to ask the user to re-allow it, otherwise we can reuse it.
-            if (shadowSessionMap.TryGetValue(sessionInfo, out session))
+            lock (g_shadowLock)
             {
-                reqType = IsLocalPortFree(session.PortNumber) ? 1 : 2;
+                if (shadowSessionMap.TryGetValue(sessionInfo, out session))
+                {
+                    reqType = IsLocalPortFree(session.PortNumber) ? 1 : 2;
+                }
             }
 
             // query whether the user allows the connection every time.
@@ -427,16 +428,19 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
 
                 // if the vnc server has been killed (e.g. because of sleeping while idle), remove the record, otherwise we cannot start anothter one
                 // since sessionKey is not a unique key for a session, we need check whether the vnc server still exists.
-                if (shadowSessionMap.TryGetValue(sessionInfo, out session))
+                lock (g_shadowLock)
                 {
-                    Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: Check whether VNC server for session: { sessionInfo }! still exists");
-                    if (2 == reqType)
+                    if (shadowSessionMap.TryGetValue(sessionInfo, out session))
                     {
-                        Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: terminate current vnc server for {sessionInfo}");
-                        session.KillShadowSession(GetScript("sessionshadowing"));
+                        Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: Check whether VNC server for session: { sessionInfo }! still exists");
+                        if (2 == reqType)
+                        {
+                            Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: terminate current vnc server for {sessionInfo}");
+                            session.KillShadowSession(GetScript("sessionshadowing"));
+                        }
+                        Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: VNC server no longer exists for session: { sessionInfo }, remove the record.");
+                        RemoveVncServerRecord(session);
                     }
-                    Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: VNC server no longer exists for session: { sessionInfo }, remove the record.");
-                    RemoveVncServerRecord(session);
                 }
 
                 // get a free port for new vnc server.
@@ -497,9 +501,12 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
 
             RemoveFreedVncServerRecords();
             // print hash table for debug
-            foreach (KeyValuePair<string, ShadowSession> record in shadowSessionMap)
+            lock (g_shadowLock)
             {
-                Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: key: {record.Key}, session: {record.Value}");
+                foreach (KeyValuePair<string, ShadowSession> record in shadowSessionMap)
+                {
+                    Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: key: {record.Key}, session: {record.Value}");
+                }
             }
 
             Plugin.TraceInformation($"DirectorPluginSyncImp.GetRAConnectionString: Port used: ");
