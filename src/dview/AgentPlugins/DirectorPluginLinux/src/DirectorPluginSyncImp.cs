@@ -691,8 +691,8 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
 
             try
             {
-                string wkgSessKeyLowerCase = $@"{{{sessionKey.ToUpper()}}}";
-                Plugin.TraceEntry($@"DirectorPluginSyncImp.ConvertBrokeredSessionIdToActualSessionId: Enter - Session Key: '{wkgSessKeyLowerCase}'");
+                string wkgSessKeyUpperCase = $@"{{{sessionKey.ToUpper()}}}";
+                Plugin.TraceEntry($@"DirectorPluginSyncImp.ConvertBrokeredSessionIdToActualSessionId: Enter - Session Key: '{wkgSessKeyUpperCase}'");
 
                 IRegistryKey ctxSessKey = registry.LocalMachine.OpenSubkey(g_ctxSessionKey);
 
@@ -700,7 +700,7 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
                 {
                     try
                     {
-                        int sessionId = (int)ctxSessKey.GetValue(wkgSessKeyLowerCase, -1);
+                        int sessionId = (int)ctxSessKey.GetValue(wkgSessKeyUpperCase, -1);
                         if (sessionId != -1)
                         {
                             Plugin.TraceInformation($@"DirectorPluginSyncImp.ConvertBrokeredSessionIdToActualSessionId: Found Session ID: '{sessionId}'");
@@ -708,8 +708,8 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
                         }
                         else
                         {
-                            Plugin.TraceInformation($@"DirectorPluginSyncImp.ConvertBrokeredSessionIdToActualSessionId: Error: Session ID for Key '{wkgSessKeyLowerCase}' not found in Registry.");
-                            throw new Exception($@"Director Plugin: Unable to determine session ID for user session. NULL session ID returned for Session Key '{wkgSessKeyLowerCase}'. The session possibly no longer exists.");
+                            Plugin.TraceInformation($@"DirectorPluginSyncImp.ConvertBrokeredSessionIdToActualSessionId: Error: Session ID for Key '{wkgSessKeyUpperCase}' not found in Registry.");
+                            throw new Exception($@"Director Plugin: Unable to determine session ID for user session. NULL session ID returned for Session Key '{wkgSessKeyUpperCase}'. The session possibly no longer exists.");
                         }
                     }
                     finally
@@ -905,10 +905,10 @@ namespace Obrotro.Dmc.Vda.Command.Implementation
 
         private float GetPhysicalTransfersPerSecond()
         {
-            var queueCounter = (IPerformanceCounter)PerformanceCounters.GetInstance().FindPerformanceCounter("PhysicalDisk", "DiskAverageSecondsPerTransfer");
-            if (queueCounter != null)
+            var transferCounter = (IPerformanceCounter)PerformanceCounters.GetInstance().FindPerformanceCounter("PhysicalDisk", "DiskAverageSecondsPerTransfer");
+            if (transferCounter != null)
             {
-                return queueCounter.NextValue();
+                return transferCounter.NextValue();
             }
 
             return 0;
